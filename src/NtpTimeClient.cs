@@ -4,7 +4,7 @@ using System.Net.Sockets;
 
 public static class NtpTimeClient
 {
-    private const string NtpServer = "ntp.aliyun.com";
+    public static string NtpServer = "ntp.aliyun.com";
     private const int TimeoutMs = 3000;
 
     public static DateTimeOffset GetShanghaiTime()
