@@ -24,6 +24,7 @@ namespace brabeTra.Tests
                     BitConverter.GetBytes(IPAddress.HostToNetworkOrder(0x40000000)).CopyTo(reply, 44);
                     await server.SendAsync(reply, reply.Length, request.RemoteEndPoint);
                 });
+                var saved = NtpTimeClient.NtpServer;
                 NtpTimeClient.NtpServer = "127.0.0.1";
                 try
                 {
@@ -34,7 +35,7 @@ namespace brabeTra.Tests
                 }
                 finally
                 {
-                    NtpTimeClient.NtpServer = "ntp.aliyun.com";
+                    NtpTimeClient.NtpServer = saved;
                 }
             }
         }
@@ -42,6 +43,7 @@ namespace brabeTra.Tests
         [Fact]
         public void FallsBackToLocalClockWhenServerCannotResolve()
         {
+            var saved = NtpTimeClient.NtpServer;
             NtpTimeClient.NtpServer = "ntp.invalid";
             try
             {
@@ -51,7 +53,7 @@ namespace brabeTra.Tests
             }
             finally
             {
-                NtpTimeClient.NtpServer = "ntp.aliyun.com";
+                NtpTimeClient.NtpServer = saved;
             }
         }
     }
