@@ -37,8 +37,8 @@ public static class NtpTimeClient
         }
 
         const byte serverReplyTime = 40;
-        ulong intPart = (ulong)BitConverter.ToUInt32(ntpData, serverReplyTime);
-        ulong fractPart = (ulong)BitConverter.ToUInt32(ntpData, serverReplyTime + 4);
+        ulong intPart = BitConverter.ToUInt32(ntpData, serverReplyTime);
+        ulong fractPart = BitConverter.ToUInt32(ntpData, serverReplyTime + 4);
 
         intPart = ((uint)intPart).SwapEndian();
         fractPart = ((uint)fractPart).SwapEndian();
@@ -48,7 +48,7 @@ public static class NtpTimeClient
         // 1. Define the NTP epoch as DateTimeOffset in UTC
         DateTimeOffset ntpEpoch = new DateTimeOffset(1900, 1, 1, 0, 0, 0, TimeSpan.Zero);
         // 2. Add the milliseconds to get the current time in UTC
-        DateTimeOffset networkDateTime = ntpEpoch.AddMilliseconds((double)milliseconds);
+        DateTimeOffset networkDateTime = ntpEpoch.AddMilliseconds(milliseconds);
         return networkDateTime.UtcDateTime;
     }
 
